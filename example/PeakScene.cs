@@ -65,7 +65,7 @@ public sealed class PeakScene {
    case "select": Catalog.Registry.Select(f[1]=="standard"?null:Catalog.Registry.Skins.Where(s=>s.Name==f[1]).Select(s=>s.Id).FirstOrDefault()??f[1]);break;
    case "passport": Passport.isOpen=f[1]=="open";Passport.uiObject.SetActive(Passport.isOpen);break;
    case "talk": Recorder.TransmitEnabled=F(f[1])>0;Recorder.Feed(Enumerable.Range(0,480).Select(i=>F(f[1])*(float)Math.Sin(i*.2)).ToArray());break;
-   case "camera": Camera.transform.position=Head.position+(f[1]=="head"?Vector3.one*0f:Character.transform.rotation*new Vector3(0,0,-3));break;
+   case "camera": Camera.transform.position=f[1]=="head"?Head.position:Head.position+Character.transform.rotation*new Vector3(0,0,-3);break;
    case "turn": Find(f[1]).localRotation=Quaternion.Euler(F(f[2]),F(f[3]),F(f[4]));break;
    case "where": var t=Find(f[1]);output=f[1]+" position "+t.position+" rotation "+t.rotation;break;
    case "draw": output=string.Join("\n",Camera.Drawn.Select(d=>PathOf(d.renderer.transform)+" "+d.mode));break;

@@ -74,7 +74,6 @@ public sealed class GameObject:Object {
  public int layer;public string tag="Untagged";
  public GameObject(string name){this.name=name;components.Add(new Transform{gameObject=this});Engine.roots.Add(this);}
  public Transform transform{get{return (Transform)components[0];}}
- public bool activeSelf{get{return active;}}
  public bool activeInHierarchy{get{return active&&(transform.parent==null||transform.parent.gameObject.activeInHierarchy);}}
  public Scene scene{get{return new Scene{name=Engine.SceneName};}}
  public void SetActive(bool value){if(active==value)return;active=value;Sync();}
@@ -101,7 +100,6 @@ public class Component:Object {
  public T GetComponentInChildren<T>(bool includeInactive){return gameObject.GetComponentsInChildren<T>(includeInactive).FirstOrDefault();}
  public T[] GetComponentsInChildren<T>(bool includeInactive){return gameObject.GetComponentsInChildren<T>(includeInactive);}
  public T GetComponentInParent<T>(){return gameObject.GetComponentInParent<T>();}
- internal override void Kill(){if(this is Behaviour b&&b.live){b.live=false;b.Send("OnDisable");}if(this is Behaviour a&&a.awoken)a.Send("OnDestroy");destroyed=true;gameObject.components.Remove(this);}
 }
 public class Behaviour:Component {
  bool on=true;internal bool awoken,live;
@@ -121,7 +119,7 @@ public class MonoBehaviour:Behaviour {}
 public sealed class Transform:Component {
  Transform up;internal readonly List<Transform> children=new List<Transform>();
  public Vector3 localPosition;public Quaternion localRotation=Quaternion.identity;public Vector3 localScale=Vector3.one;
- public Transform parent{get{return up;}set{SetParent(value,true);}}
+ public Transform parent{get{return up;}}
  public void SetParent(Transform value,bool worldPositionStays) {
   var p=position;var r=rotation;
   if(up!=null)up.children.Remove(this);else Engine.roots.Remove(gameObject);
