@@ -40,15 +40,15 @@ public sealed class Plugin:BaseUnityPlugin {
   matchPositions=Config.Bind("Model","MatchGameJointPositions",false,"Experimental: stretch main joints to PEAK positions. Default preserves 2011x proportions.");
   hideHeadNearCamera=Config.Bind("Model","HideHeadNearCamera",true,"Hide the model's head when the main camera is inside it; keep its shadow. Full head returns when the camera is farther away.");
   try {
-   string path=System.IO.Path.Combine(System.IO.Path.GetDirectoryName(Info.Location),"2011x_local");
-   if(!System.IO.File.Exists(path)) throw new System.IO.FileNotFoundException("Place 2011x_local next to PEAK2011xStandalone.dll",path);
+   string path=Path.Combine(Path.GetDirectoryName(Info.Location),"2011x_local");
+   if(!File.Exists(path)) throw new FileNotFoundException("Place 2011x_local next to PEAK2011xStandalone.dll",path);
    bundle=AssetBundle.LoadFromFile(path);
-   if(!bundle) throw new System.IO.InvalidDataException("Cannot load 2011x_local AssetBundle");
+   if(!bundle) throw new InvalidDataException("Cannot load 2011x_local AssetBundle");
    prefab=bundle.LoadAsset<GameObject>(PrefabPath);
-   if(!prefab||prefab.GetComponentsInChildren<SkinnedMeshRenderer>(true).Length==0) throw new System.IO.InvalidDataException("Standalone prefab or skinned mesh missing");
-   if(!prefab.transform.Find("2011x_Head")) throw new System.IO.InvalidDataException("Expected standalone bundle with separate head renderer");
-   if(!prefab.transform.Find("__2011x_HandsAndFeet")) throw new System.IO.InvalidDataException("Replace 2011x_local with the 0.2.3 bundle containing prebuilt hands and feet");
-   if(prefab.GetComponentsInChildren<MonoBehaviour>(true).Length!=0) throw new System.IO.InvalidDataException("Expected a standalone prefab without MonoBehaviours");
+   if(!prefab||prefab.GetComponentsInChildren<SkinnedMeshRenderer>(true).Length==0) throw new InvalidDataException("Standalone prefab or skinned mesh missing");
+   if(!prefab.transform.Find("2011x_Head")) throw new InvalidDataException("Expected standalone bundle with separate head renderer");
+   if(!prefab.transform.Find("__2011x_HandsAndFeet")) throw new InvalidDataException("Replace 2011x_local with the 0.2.3 bundle containing prebuilt hands and feet");
+   if(prefab.GetComponentsInChildren<MonoBehaviour>(true).Length!=0) throw new InvalidDataException("Expected a standalone prefab without MonoBehaviours");
    map=Retargeter.ReadMap();
    EnsureRegistration();
   Logger.LogInfo("2011x 0.4.0 ready; shared catalog; snappy voice-driven LowerJaw; selected="+skinEquipped.Value+"; fitToPlayer="+fitPlayer.Value+"; 49 bones including Ring <- Middle; no UCustomPrefabs.");
