@@ -8,7 +8,7 @@ using PEAKSkinCatalog;
 using UnityEngine;
 using UnityEngine.Rendering;
 namespace PEAK2011xStandalone {
-[BepInPlugin("garbevex.peak.2011x.local","2011x Local Model","0.4.0")][BepInDependency("garbevex.peak.skin.catalog","1.0.0")][DefaultExecutionOrder(32000)]
+[BepInPlugin(Guid,"2011x Local Model","0.4.0")][BepInDependency("garbevex.peak.skin.catalog","1.0.0")][DefaultExecutionOrder(32000)]
 public sealed class Plugin:BaseUnityPlugin {
  public const string Guid="garbevex.peak.2011x.local";
  const string InstanceName="__2011x_LocalModel",PrefabPath="assets/2011x/standalone/2011x_local.prefab";
