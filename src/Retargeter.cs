@@ -21,24 +21,24 @@ public sealed class Retargeter {
  public static BoneMap ReadMap(){return GeneratedBoneMap.Create();}
  public Retargeter(Transform gameRoot,Transform modelRoot,BoneMap map) {
   this.gameRoot=gameRoot;this.modelRoot=modelRoot;
-  var g=new List<Transform>();var m=new List<Transform>();var s=new List<BoneSpec>();var l=new List<int>();
+  var gameBones=new List<Transform>();var modelBones=new List<Transform>();var found=new List<BoneSpec>();var limbIndices=new List<int>();
   foreach(var spec in map.bones) {
-   var a=gameRoot.Find(spec.peakPath);var b=modelRoot.Find(spec.modelPath);
-   if(!a||!b) continue;
-   if(Array.Exists(Limbs,spec.modelPath.EndsWith)) l.Add(s.Count);
-   g.Add(a);m.Add(b);s.Add(spec);
+   var gameBone=gameRoot.Find(spec.peakPath);var modelBone=modelRoot.Find(spec.modelPath);
+   if(!gameBone||!modelBone) continue;
+   if(Array.Exists(Limbs,spec.modelPath.EndsWith)) limbIndices.Add(found.Count);
+   gameBones.Add(gameBone);modelBones.Add(modelBone);found.Add(spec);
   }
-  if(s.Count==0) throw new InvalidOperationException("No 2011x bone found on both the PEAK rig and the model");
-  game=g.ToArray();model=m.ToArray();specs=s.ToArray();limbs=l.ToArray();
+  if(found.Count==0) throw new InvalidOperationException("No 2011x bone found on both the PEAK rig and the model");
+  game=gameBones.ToArray();model=modelBones.ToArray();specs=found.ToArray();limbs=limbIndices.ToArray();
  }
  public void SetFit(bool enabled){fit=enabled;}
  public void Apply(bool matchPositions) {
   modelRoot.localScale=Vector3.one*(fit?FitScale:1f);
   var toGame=Quaternion.Inverse(gameRoot.rotation);
   for(int i=0;i<specs.Length;i++) {
-   var s=specs[i];
-   model[i].rotation=modelRoot.rotation*(toGame*game[i].rotation)*Quaternion.Inverse(s.peakRotation)*s.modelRotation;
-   if(i==0) model[i].position=modelRoot.TransformPoint(s.modelPosition)+game[i].position-gameRoot.TransformPoint(s.peakPosition);
+   var spec=specs[i];
+   model[i].rotation=modelRoot.rotation*(toGame*game[i].rotation)*Quaternion.Inverse(spec.peakRotation)*spec.modelRotation;
+   if(i==0) model[i].position=modelRoot.TransformPoint(spec.modelPosition)+game[i].position-gameRoot.TransformPoint(spec.peakPosition);
    if(matchPositions) model[i].position=game[i].position;
   }
   if(fit) foreach(int i in limbs) model[i].position=game[i].position;
